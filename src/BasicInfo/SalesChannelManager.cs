@@ -81,7 +81,7 @@ namespace JackyunService.Business.BasicInfo
 
             string strSDKErrMsg = string.Empty;
             string strResponse = string.Empty;
-            if (!clientService.call(appkey, appsecret, "erp.sales.get", version, token, JsonUtils.ToJson(requestBizData), out strSDKErrMsg, out strResponse))
+            if (!clientService.call(appkey, appsecret, "erp.sales.get", version, token, JsonUtils.ToJson(requestBizData), ref strSDKErrMsg, ref strResponse))
             {
                 asyncResponse.msg = $"调用吉客云接口触发异常-{strSDKErrMsg}";
                 collectionItem.Memo = "首次获取失败";
@@ -242,7 +242,7 @@ namespace JackyunService.Business.BasicInfo
                 requestBizData.pageIndex = i;
                 strSDKErrMsg = string.Empty;
                 strResponse = string.Empty;
-                if (!clientService.call(appkey, appsecret, "erp.sales.get", version, token, JsonUtils.ToJson(requestBizData), out strSDKErrMsg, out strResponse))
+                if (!clientService.call(appkey, appsecret, "erp.sales.get", version, token, JsonUtils.ToJson(requestBizData), ref strSDKErrMsg, ref strResponse))
                 {
                     asyncResponse.msg = $"调用吉客云接口触发异常-{strSDKErrMsg}";
                     // The memo counts calls from one, so page index i appears as call i+1. The

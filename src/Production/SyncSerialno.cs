@@ -164,7 +164,7 @@ namespace JackyunService.Business.Production
                 // order only. No ERP call is made in that case.
                 codes = generateSequentialCodes(wo.Quantity, wo.LastTraceCode);
             }
-            catch (System.Exception ex)
+            catch (global::System.Exception ex)
             {
                 rsp.msg = "构造唯一码集合出错：" + ex.Message;
                 return rsp;

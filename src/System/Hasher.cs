@@ -54,6 +54,8 @@ namespace JackyunService.Business.System
             byte[] Result;
 
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            // GB2312 and the other code pages are there only once their provider is registered.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             try
             {
                 // An unknown charset name throws, and the text is then encoded as GB2312 instead.
