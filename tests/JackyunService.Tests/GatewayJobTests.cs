@@ -9,7 +9,8 @@ using JackyunService.Business.Trade;
 using JackyunService.Entity.Erp;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using static JackyunService.Tests.GatewayHost;
+using DF.Open.SDKService;
+using static JackyunService.Tests.StandIn;
 
 namespace JackyunService.Tests
 {
@@ -26,11 +27,12 @@ namespace JackyunService.Tests
         public async Task SalesChannelsArePulledPageByPageIntoACollectionTask()
         {
             JArray channels = new JArray(Enumerable.Range(1, 120).Select(i => new JObject { ["channelId"] = i, ["channelName"] = "渠道" + i }));
-            using (GatewayHost gateway = new GatewayHost(new JObject { ["salesChannels"] = channels }))
+            using (StandIn gateway = Gateway(new JObject { ["salesChannels"] = channels }))
             {
+                JackyunOpenClientService client = new JackyunOpenClientService(gateway.Url);
                 for (int run = 1; run <= 2; run++)
                 {
-                    var result = await SalesChannelManager.Request(gateway.Client, AppKey, Secret, Token, db.ConnectionString);
+                    var result = await SalesChannelManager.Request(client, AppKey, Secret, Token, db.ConnectionString);
                     Assert.True(result.success, result.msg);
                     Assert.Equal(120, result.entity);
                     Assert.Equal(3, Regex.Matches(result.msg, "写入").Count);
@@ -39,7 +41,7 @@ namespace JackyunService.Tests
                 }
                 Assert.Equal("渠道120", db.Scalar("select ChannelName from JY_SalesChannelInfo where ChannelId=120"));
 
-                var refused = await SalesChannelManager.Request(gateway.Client, AppKey, "wrong-secret", Token, db.ConnectionString);
+                var refused = await SalesChannelManager.Request(client, AppKey, "wrong-secret", Token, db.ConnectionString);
                 Assert.False(refused.success);
                 Assert.Contains("签名不正确", refused.msg);
                 Assert.Equal("首次调用吉客云接口报错", db.Scalar("select Memo from CollectionTask where Progress=2 and Result=0"));
@@ -66,11 +68,12 @@ namespace JackyunService.Tests
                 Trade("3", "2026-12-03 08:00:00", "2026-12-30 08:00:00"),
                 Trade("4", "2026-12-04 08:00:00", "2027-01-02 08:00:00"));
             DateTime start = new DateTime(2026, 12, 1), end = new DateTime(2026, 12, 31, 23, 59, 59);
-            using (GatewayHost gateway = new GatewayHost(new JObject { ["trades"] = trades }))
+            using (StandIn gateway = Gateway(new JObject { ["trades"] = trades }))
             {
+                JackyunOpenClientService client = new JackyunOpenClientService(gateway.Url);
                 for (int run = 0; run < 2; run++)
                 {
-                    var result = await OmsTradeFullinfogetCustomizedManager.Request(gateway.Client, AppKey, Secret, Token, db.ConnectionString, start, end, 2);
+                    var result = await OmsTradeFullinfogetCustomizedManager.Request(client, AppKey, Secret, Token, db.ConnectionString, start, end, 2);
                     Assert.True(result.success, result.msg);
                     Assert.Equal(3, result.entity);
                 }
@@ -80,12 +83,12 @@ namespace JackyunService.Tests
                 Assert.Equal(3L, db.Scalar("select count(*) from JY_TradeOrderPayInfo"));
                 Assert.Equal(3L, db.Scalar("select count(*) from JY_OtherPaymentFeesInfo"));
 
-                var byCreation = await OmsTradeFullinfogetCustomizedManager.Request(gateway.Client, AppKey, Secret, Token, db.ConnectionString, start, end, 50, 2);
+                var byCreation = await OmsTradeFullinfogetCustomizedManager.Request(client, AppKey, Secret, Token, db.ConnectionString, start, end, 50, 2);
                 Assert.True(byCreation.success, byCreation.msg);
                 Assert.Equal(3, byCreation.entity);
                 Assert.Equal(1L, db.Scalar("select count(*) from JY_TradeInfo where TradeId='4'"));
 
-                var none = await OmsTradeFullinfogetCustomizedManager.Request(gateway.Client, AppKey, Secret, Token, db.ConnectionString, start.AddYears(-1), end.AddYears(-1));
+                var none = await OmsTradeFullinfogetCustomizedManager.Request(client, AppKey, Secret, Token, db.ConnectionString, start.AddYears(-1), end.AddYears(-1));
                 Assert.True(none.success, none.msg);
                 Assert.Equal(0, none.entity);
             }
@@ -95,21 +98,22 @@ namespace JackyunService.Tests
         public void SerialnosAreAddedInBatchesAndReadInOrder()
         {
             List<string> codes = Enumerable.Range(1, 2500).Select(i => i.ToString("D8")).ToList();
-            using (GatewayHost gateway = new GatewayHost(new JObject { ["goods"] = new JArray(new JObject { ["goodsNo"] = "SPEC-A100" }) }))
+            using (StandIn gateway = Gateway(new JObject { ["goods"] = new JArray(new JObject { ["goodsNo"] = "SPEC-A100" }) }))
             {
+                JackyunOpenClientService client = new JackyunOpenClientService(gateway.Url);
                 string debug = "";
                 // The gateway takes at most 2000 codes a call, so 2500 pass only in two calls.
-                Assert.True(SerialnoManager.Add(gateway.Client, AppKey, Secret, Token, "SPEC-A100", "默认规格", codes, ref debug), debug);
+                Assert.True(SerialnoManager.Add(client, AppKey, Secret, Token, "SPEC-A100", "默认规格", codes, ref debug), debug);
 
                 SerialnoGetResponseBizData data = null;
-                Assert.True(SerialnoManager.Get(gateway.Client, AppKey, Secret, Token, new List<string> { "00002500", "00000001" }, ref data, ref debug), debug);
+                Assert.True(SerialnoManager.Get(client, AppKey, Secret, Token, new List<string> { "00002500", "00000001" }, ref data, ref debug), debug);
                 Assert.Equal(new[] { "00002500", "00000001" }, data.serialNoInfo.Select(s => s.serialNo));
                 Assert.All(data.serialNoInfo, s => Assert.Equal(("SPEC-A100", "默认规格"), (s.goodsNo, s.skuName)));
 
-                Assert.False(SerialnoManager.Add(gateway.Client, AppKey, Secret, Token, "SPEC-A100", "默认规格", new List<string> { "00009999", "00000001" }, ref debug));
+                Assert.False(SerialnoManager.Add(client, AppKey, Secret, Token, "SPEC-A100", "默认规格", new List<string> { "00009999", "00000001" }, ref debug));
                 Assert.StartsWith("调用吉客云接口触发异常-", debug);
-                Assert.False(SerialnoManager.Add(gateway.Client, AppKey, Secret, Token, "NO-SUCH", "默认规格", new List<string> { "00009999" }, ref debug));
-                Assert.False(SerialnoManager.Get(gateway.Client, AppKey, Secret, Token, new List<string> { "00000001", "00009999" }, ref data, ref debug));
+                Assert.False(SerialnoManager.Add(client, AppKey, Secret, Token, "NO-SUCH", "默认规格", new List<string> { "00009999" }, ref debug));
+                Assert.False(SerialnoManager.Get(client, AppKey, Secret, Token, new List<string> { "00000001", "00009999" }, ref data, ref debug));
             }
         }
     }

@@ -1,17 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
-using DF.Open.SDKService;
-using JackyunOpenApi;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 
 namespace JackyunService.Tests
 {
     /// <summary>
-    /// The ERP gateway stand-in on a free port, serving the data a test makes.
+    /// A web stand-in (the ERP gateway or the production site) on a free port, serving the data a
+    /// test makes.
     /// </summary>
-    public sealed class GatewayHost : IDisposable
+    public sealed class StandIn : IDisposable
     {
         public const string AppKey = "test-appkey";
         public const string Secret = "test-secret";
@@ -19,16 +18,21 @@ namespace JackyunService.Tests
 
         private readonly WebApplication app;
 
-        public GatewayHost(JObject data)
+        public StandIn(JObject data, Func<string, WebApplication> start)
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, data.ToString());
-            app = Gateway.Start(0, file, AppKey, Secret);
+            app = start(file);
             File.Delete(file);
-            Client = new JackyunOpenClientService(app.Urls.First() + "/");
+            Url = app.Urls.First() + "/";
         }
 
-        public JackyunOpenClientService Client { get; }
+        public string Url { get; }
+
+        public static StandIn Gateway(JObject data)
+        {
+            return new StandIn(data, file => JackyunOpenApi.Gateway.Start(0, file, AppKey, Secret));
+        }
 
         public void Dispose()
         {
