@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace JackyunOpenApi
@@ -46,7 +47,7 @@ namespace JackyunOpenApi
             app.MapPost("/{**path}", async (HttpRequest request) =>
             {
                 IFormCollection form = await request.ReadFormAsync();
-                return Results.Content(gateway.Handle(form.ToDictionary(p => p.Key, p => p.Value.ToString())).ToString(), "application/json");
+                return Results.Content(gateway.Handle(form.ToDictionary(p => p.Key, p => p.Value.ToString())).ToString(Formatting.None), "application/json");
             });
             app.Start();
             return app;
