@@ -57,7 +57,7 @@ namespace Tudao.Core.Db.MsSqlServer
             return parameter;
         }
 
-        protected SqlCommand CreateCommand(SqlConnection conn, string sql)
+        protected static SqlCommand CreateCommand(SqlConnection conn, List<SqlParameter> parameters, string sql)
         {
             SqlCommand cmd = new SqlCommand(sql, conn);
             cmd.Parameters.AddRange(parameters.ToArray());
@@ -121,9 +121,8 @@ namespace Tudao.Core.Db.MsSqlServer
         {
             try
             {
-                using (SqlCommand cmd = new SqlCommand(sql, conn))
+                using (SqlCommand cmd = CreateCommand(conn, parameters, sql))
                 {
-                    cmd.Parameters.AddRange(parameters.ToArray());
                     int count = await cmd.ExecuteNonQueryAsync();
                     cmd.Parameters.Clear();
                     return new DbResponse(true) { entity = count };
@@ -155,7 +154,7 @@ namespace Tudao.Core.Db.MsSqlServer
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
                     await conn.OpenAsync();
-                    using (SqlCommand cmd = CreateCommand(conn, sql))
+                    using (SqlCommand cmd = CreateCommand(conn, parameters, sql))
                     {
                         object value = await cmd.ExecuteScalarAsync();
                         return new DbResponse(true) { entity = value is DBNull ? null : value };
@@ -178,7 +177,7 @@ namespace Tudao.Core.Db.MsSqlServer
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
                     await conn.OpenAsync();
-                    using (SqlCommand cmd = CreateCommand(conn, sql))
+                    using (SqlCommand cmd = CreateCommand(conn, parameters, sql))
                     using (SqlDataReader reader = await cmd.ExecuteReaderAsync())
                     {
                         List<T> list = new List<T>();
@@ -220,7 +219,7 @@ namespace Tudao.Core.Db.MsSqlServer
                 using (SqlConnection conn = new SqlConnection(connstr))
                 {
                     conn.Open();
-                    using (SqlCommand cmd = CreateCommand(conn, sql))
+                    using (SqlCommand cmd = CreateCommand(conn, parameters, sql))
                     {
                         cmd.CommandType = storedProcedure ? CommandType.StoredProcedure : CommandType.Text;
                         using (SqlDataReader reader = cmd.ExecuteReader())
