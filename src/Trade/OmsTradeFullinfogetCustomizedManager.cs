@@ -76,6 +76,9 @@ namespace JackyunService.Business.Trade
             {
                 await conn.CloseAsync();
                 await conn.OpenAsync();
+                // The header, the clearing of the child tables and the new child rows are one
+                // transaction: a return before the commit below rolls all of them back.
+                using SqlTransaction tran = conn.BeginTransaction();
                 #region 参数
                 // TradeId is sent as VarChar(20). The same type and length are used for it in
                 // every child insert, so all tables see the same key value.
@@ -564,7 +567,7 @@ namespace JackyunService.Business.Trade
                 sql.Add("delete from JY_OtherPaymentFeesInfo where TradeId=@TradeId");
                 // If the header batch fails, no child rows for this order are written in this
                 // call.
-                dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail);
+                dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail, tran);
                 if (!dr.success)
                 {
                     rsp.msg = $"写入销售单主体出错-{dr.msg}";
@@ -755,11 +758,11 @@ namespace JackyunService.Business.Trade
                         sql.Add(",@TradeGoodsUnit");
                         sql.Add(",@Unit");
                         sql.Add(")");
-                        dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail);
+                        dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail, tran);
                         if (!dr.success)
                         {
-                            // A failure on any goods line returns at once. Header and earlier
-                            // lines written in this call stay in the database.
+                            // A failure on any goods line returns at once, and the transaction
+                            // rolls back the header and the lines written in this call.
                             rsp.msg = $"写入货物明细出错-{dr.msg}";
                             return rsp;
                         }
@@ -821,7 +824,7 @@ namespace JackyunService.Business.Trade
                         sql.Add(",@PayType");
                         sql.Add(",@PayTypeExplain");
                         sql.Add(")");
-                        dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail);
+                        dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail, tran);
                         if (!dr.success)
                         {
                             rsp.msg = $"写入订单支付详情出错-{dr.msg}";
@@ -856,7 +859,7 @@ namespace JackyunService.Business.Trade
                         sql.Add(",@ExpenseFee");
                         sql.Add(",@ExpenseItemName");
                         sql.Add(")");
-                        dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail);
+                        dr = await DbWriterAsync.Begin(conn, parameters, sql.Detail, tran);
                         if (!dr.success)
                         {
                             rsp.msg = $"写入其他应收出错-{dr.msg}";
@@ -864,6 +867,7 @@ namespace JackyunService.Business.Trade
                         }
                     }
                 }
+                tran.Commit();
             }
             // Success means the header and every child row of this order were written.
             rsp.success = true;

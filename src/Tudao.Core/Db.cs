@@ -114,15 +114,16 @@ namespace Tudao.Core.Db.MsSqlServer
         }
 
         /// <summary>
-        /// Runs the statements on a connection that is already open; entity is the count of rows
-        /// affected.
+        /// Runs the statements on a connection that is already open, in tran when one is given;
+        /// entity is the count of rows affected.
         /// </summary>
-        public static async Task<DbResponse> Begin(SqlConnection conn, List<SqlParameter> parameters, string sql)
+        public static async Task<DbResponse> Begin(SqlConnection conn, List<SqlParameter> parameters, string sql, SqlTransaction tran = null)
         {
             try
             {
                 using (SqlCommand cmd = CreateCommand(conn, parameters, sql))
                 {
+                    cmd.Transaction = tran;
                     int count = await cmd.ExecuteNonQueryAsync();
                     cmd.Parameters.Clear();
                     return new DbResponse(true) { entity = count };

@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: listens on 127.0.0.1 at a given port, speaks enough of TDS 7.4 for
-// System.Data.SqlClient (pre-login without encryption, login, SQL batches, sp_executesql calls)
-// and runs what it receives on SQLite, in a file or in memory, through TSqlRunner.
+// System.Data.SqlClient (pre-login without encryption, login, SQL batches, sp_executesql calls,
+// local transactions) and runs what it receives on SQLite, in a file or in memory, through
+// TSqlRunner. One connection runs at a time; one in a transaction keeps its turn until it ends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 
@@ -22,7 +24,7 @@ namespace SqlServerStandIn
 
         private readonly TcpListener listener;
         private readonly SqliteConnection db;
-        private readonly object gate = new object();
+        private readonly SemaphoreSlim turn = new SemaphoreSlim(1, 1);
 
         public int Port { get; }
 
@@ -47,9 +49,14 @@ namespace SqlServerStandIn
         /// </summary>
         public void RunScript(string script)
         {
-            lock (gate)
+            turn.Wait();
+            try
             {
                 TSqlRunner.Run(db, script, new Dictionary<string, object>(), new List<StatementResult>());
+            }
+            finally
+            {
+                turn.Release();
             }
         }
 
@@ -78,6 +85,7 @@ namespace SqlServerStandIn
 
         private async Task ServeAsync(TcpClient client)
         {
+            bool inTransaction = false;
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
@@ -103,15 +111,31 @@ namespace SqlServerStandIn
                             message.Write(payload);
                         } while ((header[1] & 0x01) == 0);
 
-                        byte[] reply = type switch
+                        if (!inTransaction)
                         {
-                            0x12 => Prelogin(),
-                            0x10 => Login(),
-                            0x01 => Execute(Batch(message.ToArray())),
-                            0x03 => Execute(Rpc(message.ToArray())),
-                            0x06 => Done(0x20, 0, 0),
-                            _ => null
-                        };
+                            await turn.WaitAsync();
+                        }
+                        byte[] reply;
+                        try
+                        {
+                            reply = type switch
+                            {
+                                0x12 => Prelogin(),
+                                0x10 => Login(),
+                                0x01 => Execute(Batch(message.ToArray())),
+                                0x03 => Execute(Rpc(message.ToArray())),
+                                0x0E => Transaction(message.ToArray(), ref inTransaction),
+                                0x06 => Done(0x20, 0, 0),
+                                _ => null
+                            };
+                        }
+                        finally
+                        {
+                            if (!inTransaction)
+                            {
+                                turn.Release();
+                            }
+                        }
                         if (reply == null)
                         {
                             return;
@@ -121,6 +145,14 @@ namespace SqlServerStandIn
                 }
                 catch (IOException)
                 {
+                }
+                finally
+                {
+                    if (inTransaction)
+                    {
+                        Run("ROLLBACK");
+                        turn.Release();
+                    }
                 }
             }
         }
@@ -291,20 +323,58 @@ namespace SqlServerStandIn
             return text;
         }
 
+        private void Run(string statement)
+        {
+            using (SqliteCommand cmd = new SqliteCommand(statement, db))
+            {
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        // Transaction manager request: begin (5), commit (7) or rollback (8) of a local
+        // transaction, answered with its ENVCHANGE (8, 9 or 10) and DONE.
+        private byte[] Transaction(byte[] message, ref bool inTransaction)
+        {
+            ushort request = BitConverter.ToUInt16(message, BitConverter.ToInt32(message, 0));
+            byte[] descriptor = BitConverter.GetBytes(1L);
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write((byte)0xE3);
+            w.Write((ushort)11);
+            switch (request)
+            {
+                case 5:
+                    Run("BEGIN");
+                    inTransaction = true;
+                    w.Write(new byte[] { 8, 8 });
+                    w.Write(descriptor);
+                    w.Write((byte)0);
+                    break;
+                case 7:
+                case 8:
+                    Run(request == 7 ? "COMMIT" : "ROLLBACK");
+                    inTransaction = false;
+                    w.Write(new byte[] { (byte)(request == 7 ? 9 : 10), 0, 8 });
+                    w.Write(descriptor);
+                    break;
+                default:
+                    throw new NotSupportedException($"Transaction request {request} is not supported.");
+            }
+            w.Write(Done(0, 0, 0));
+            return ms.ToArray();
+        }
+
         private byte[] Execute((string Sql, Dictionary<string, object> Parameters) request)
         {
             List<StatementResult> results = new List<StatementResult>();
             string error = null;
-            lock (gate)
+            try
             {
-                try
-                {
-                    TSqlRunner.Run(db, request.Sql, request.Parameters, results);
-                }
-                catch (Exception ex)
-                {
-                    error = ex.Message;
-                }
+                TSqlRunner.Run(db, request.Sql, request.Parameters, results);
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
             }
 
             MemoryStream ms = new MemoryStream();

@@ -154,6 +154,14 @@ namespace JackyunService.Tests
             Assert.Equal("G1", db.Scalar("select GoodsNo from JY_GoodsDetailInfo"));
             Assert.Equal(1L, db.Scalar("select count(*) from JY_GoodsDetailInfo"));
             Assert.Equal(1L, db.Scalar("select count(*) from JY_TradeOrderPayInfo"));
+
+            // A resave whose later goods line cannot be written leaves the order as it was.
+            trade.payment = 50m;
+            trade.goodsDetail.Add(new GoodsDetail { goodsNo = "G3" });
+            Assert.False((await OmsTradeFullinfogetCustomizedManager.Create(db.ConnectionString, trade)).success);
+            Assert.Equal(99m, db.Scalar("select Payment from JY_TradeInfo"));
+            Assert.Equal(1L, db.Scalar("select count(*) from JY_GoodsDetailInfo"));
+            Assert.Equal(1L, db.Scalar("select count(*) from JY_TradeOrderPayInfo"));
         }
     }
 }
