@@ -903,22 +903,25 @@ namespace JackyunService.Business.Trade
                 "customerTypeName","departName","discountFee","district","estimateVolume","estimateWeight","expense.expenseFee",
                 "expense.expenseItemName","finalPayment","finalPaytime","firstPayment","firstPaytime","freezeReason",
                 "gmtCreate","gmtModified","goodsDetail.actualSendCount","goodsDetail.batchNo","goodsDetail.barcode","goodsDetail.brandName",
-                "goodsDetail.cateName","goodsDetail.cost","goodsDetail.customerPrice","goodsDetail.customerTotal","goodsDetail.customerTradeNo",
-                "goodsDetail.discountFee","goodsDetail.discountPoint","goodsDetail.discountTotal","goodsDetail.divideSellTotal","goodsDetail.estimateGoodsVolume",
+                "goodsDetail.cateName","goodsDetail.cost","goodsDetail.customerPrice","goodsDetail.customerSubtradeNo","goodsDetail.customerTotal","goodsDetail.customerTradeNo",
+                "goodsDetail.discountFee","goodsDetail.discountName","goodsDetail.discountPoint","goodsDetail.discountTotal","goodsDetail.divideSellTotal","goodsDetail.estimateGoodsVolume",
                 "goodsDetail.estimateWeight","goodsDetail.expirationDate","goodsDetail.goodsId","goodsDetail.goodsName","goodsDetail.goodsMemo",
                 "goodsDetail.goodsNo","goodsDetail.goodsPlatDiscountFee","goodsDetail.goodsTags","goodsDetail.id","goodsDetail.isFit","goodsDetail.isGift",
-                "goodsDetail.isPlatGift","goodsDetail.isPresell","goodsDetail.outerId","goodsDetail.platAuthorId","goodsDetail.platAuthorName",
+                "goodsDetail.isPlatGift","goodsDetail.isPresell","goodsDetail.isSerialGoods","goodsDetail.outerId","goodsDetail.platAuthorId","goodsDetail.platAuthorName",
                 "goodsDetail.platCode","goodsDetail.platGoodsId","goodsDetail.productionDate","goodsDetail.sellCount","goodsDetail.sellPrice","goodsDetail.sellTotal",
                 "goodsDetail.sendCount","goodsDetail.shareFavourableAfterFee","goodsDetail.shareFavourableFee","goodsDetail.shareOrderDiscountFee",
                 "goodsDetail.shareOrderPlatDiscountFee","goodsDetail.specId","goodsDetail.specName","goodsDetail.sourceSubtradeNo","goodsDetail.sourceTradeNo",
-                "goodsDetail.subTradeId","goodsDetail.taxRate","goodsDetail.tradeGoodsNo","goodsDetail.tradeGoodsName","goodsDetail.tradeGoodsSpec","goodsDetail.tradeGoodsUnit",
+                "goodsDetail.subTradeId","goodsDetail.taxFee","goodsDetail.tradeGoodsNo","goodsDetail.tradeGoodsName","goodsDetail.tradeGoodsSpec","goodsDetail.tradeGoodsUnit",
                 "goodsDetail.unit","goodslist","goodsPlatDiscountFee","goodsTypeCount","grossProfit","identityCardName","identityCardNo","invoiceCode",
                 "invoiceNo","invoiceStatus","invoiceType","isBillCheck","isDelete","isTableSwitch","lastShipTime","localCurrencyCode","localExchangeRate",
                 "localPayment","logisticName","logisticType","mainPostid","mobile","notifyPickTime","onlineTradeNo","orderNo","otherFee","packageWeight",
                 "payerAddress","payerBankAccount","payerBankName","payerName","payerPhone","payerRegno","payment","payNo","payStatus","payTime","payType",
                 "phone","pickUpCode","platCompleteTime","postFee","preTypedetail","qq","receivedPostFee","receivedTotal","receiverName","register","reviewer",
                 "reviewTime","seller","sellerMemo","settleAuditTime","shopId","shopCode","shopName","signingTime","specialReminding","state","stockoutNo",
-                "taxFee","totalFee","town","tradeCount","tradeFrom","tradeNo","tradeOrderRefundTime","tradeStatus","tradeTime","tradeType","warehouseCode","warehouseName","zip"
+                "taxFee","totalFee","town","tradeCount","tradeFrom","tradeNo",
+                "tradeOrderPayList.accountName","tradeOrderPayList.barcodePayNo","tradeOrderPayList.chargeAccount","tradeOrderPayList.chargeCurrency",
+                "tradeOrderPayList.chargeCurrencyCode","tradeOrderPayList.chargeExchangeRate","tradeOrderPayList.chargeType","tradeOrderPayList.payment",
+                "tradeOrderPayList.payNo","tradeOrderPayList.payType","tradeOrderPayList.payTypeExplain","tradeOrderRefundTime","tradeStatus","tradeTime","tradeType","warehouseCode","warehouseName","zip"
             };
             // pageIndex is zero-based, and page 0 is requested first. hasTotal is set so that the
             // response carries totalResults.

@@ -1,7 +1,9 @@
 // Stand-in for the ERP platform's C# SDK: the business content and the answer of
-// oms.trade.fullinfoget (a sales order with its goods lines, payments and other fees).
+// oms.trade.fullinfoget (a sales order with its goods lines, payments and other fees, the last
+// under the answer's name "expense", the name the library asks its fields by).
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace DF.Open.SDKData.Data.Bizdata.order.ordertradefullinfogetcustomized
 {
@@ -137,6 +139,7 @@ namespace DF.Open.SDKData.Data.Bizdata.order.ordertradefullinfogetcustomized
         public string zip { get; set; }
         public List<GoodsDetail> goodsDetail { get; set; } = new List<GoodsDetail>();
         public List<TradeOrderPay> tradeOrderPayList { get; set; } = new List<TradeOrderPay>();
+        [JsonProperty("expense")]
         public List<OtherPaymentFee> otherPaymentFees { get; set; } = new List<OtherPaymentFee>();
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for the ERP platform's open API gateway: a small web service on 127.0.0.1 that knows
 // one appkey and secret, checks each call's signature, and answers erp.sales.get,
 // oms.trade.fullinfoget, erp.serialno.add and erp.serialno.get from a JSON data file
-// (salesChannels, trades, goods, serials). Serial numbers added are kept in memory.
+// (salesChannels, trades, goods, serials). Serial numbers added are kept in memory. Trades come
+// back with the fields asked for only.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -120,8 +121,41 @@ namespace JackyunOpenApi
             List<JToken> trades = List("trades").Where(t => (DateTime?)t[field] >= start && (DateTime?)t[field] <= end).ToList();
             return Success(new JObject
             {
-                ["data"] = new JObject { ["totalResults"] = trades.Count, ["trades"] = Page(trades, biz) }
+                ["data"] = new JObject { ["totalResults"] = trades.Count, ["trades"] = new JArray(Page(trades, biz).Select(t => Fields(t, (string)biz["fields"]))) }
             });
+        }
+
+        // Keeps of a trade its tradeId and the fields named: "name", or "list.member" for that
+        // member of each row of a nested list. No names keep the whole trade.
+        private static JToken Fields(JToken trade, string fields)
+        {
+            if (string.IsNullOrEmpty(fields))
+            {
+                return trade;
+            }
+            JObject kept = new JObject { ["tradeId"] = trade["tradeId"] };
+            foreach (string[] name in fields.Split(',').Select(f => f.Split('.', 2)))
+            {
+                JToken value = trade[name[0]];
+                if (value == null)
+                {
+                    continue;
+                }
+                if (name.Length == 1)
+                {
+                    kept[name[0]] = value;
+                    continue;
+                }
+                JArray rows = kept[name[0]] as JArray ?? (JArray)(kept[name[0]] = new JArray(value.Select(_ => new JObject())));
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    if (value[i][name[1]] != null)
+                    {
+                        rows[i][name[1]] = value[i][name[1]];
+                    }
+                }
+            }
+            return kept;
         }
 
         private JToken Serial(string code)

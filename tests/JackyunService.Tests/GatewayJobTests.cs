@@ -53,9 +53,9 @@ namespace JackyunService.Tests
             return new JObject
             {
                 ["tradeId"] = id, ["tradeNo"] = "JY" + id, ["gmtCreate"] = created, ["gmtModified"] = modified, ["payment"] = 10.5,
-                ["goodsDetail"] = new JArray(new JObject { ["subTradeId"] = "1", ["goodsNo"] = "G1" }, new JObject { ["subTradeId"] = "2", ["goodsNo"] = "G2" }),
+                ["goodsDetail"] = new JArray(new JObject { ["subTradeId"] = "1", ["goodsNo"] = "G1", ["taxFee"] = 0.6 }, new JObject { ["subTradeId"] = "2", ["goodsNo"] = "G2" }),
                 ["tradeOrderPayList"] = new JArray(new JObject { ["payment"] = 10.5 }),
-                ["otherPaymentFees"] = new JArray(new JObject { ["expenseFee"] = 1, ["expenseItemName"] = "运费" })
+                ["expense"] = new JArray(new JObject { ["expenseFee"] = 1, ["expenseItemName"] = "运费" })
             };
         }
 
@@ -82,6 +82,7 @@ namespace JackyunService.Tests
                 Assert.Equal(6L, db.Scalar("select count(*) from JY_GoodsDetailInfo"));
                 Assert.Equal(3L, db.Scalar("select count(*) from JY_TradeOrderPayInfo"));
                 Assert.Equal(3L, db.Scalar("select count(*) from JY_OtherPaymentFeesInfo"));
+                Assert.Equal(0.6m, db.Scalar("select TaxFee from JY_GoodsDetailInfo where TradeId='2' and SubTradeId='1'"));
 
                 var byCreation = await OmsTradeFullinfogetCustomizedManager.Request(client, AppKey, Secret, Token, db.ConnectionString, start, end, 50, 2);
                 Assert.True(byCreation.success, byCreation.msg);
