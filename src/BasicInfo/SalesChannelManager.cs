@@ -97,9 +97,25 @@ namespace JackyunService.Business.BasicInfo
                 return asyncResponse;
             }
 
-            // A response that is not JSON makes Parse throw. That exception is not caught here,
-            // and the run record stays in progress.
-            JObject apiRsp = JObject.Parse(strResponse);
+            // A response that is not JSON makes Parse throw. That exception is caught here, and
+            // the run record is marked done like every other failure.
+            JObject apiRsp;
+            try
+            {
+                apiRsp = JObject.Parse(strResponse);
+            }
+            catch (Exception ex)
+            {
+                asyncResponse.msg = $"解析响应发生异常-{ex.Message}\r\n{strResponse}";
+                collectionItem.Memo = "首次解析响应发生异常";
+                dbRsp = await _updateTaskEnd(connstr, collectionItem);
+                if (!dbRsp.success)
+                {
+                    asyncResponse.msg = $"{asyncResponse.msg}\r\n{dbRsp.msg}";
+                }
+
+                return asyncResponse;
+            }
             // Only a code of exactly "200" counts as success. A missing code is treated the same
             // as an error code.
             if (!apiRsp.ContainsKey("code") || !apiRsp["code"].ToString().Equals("200"))
@@ -257,7 +273,22 @@ namespace JackyunService.Business.BasicInfo
                     return asyncResponse;
                 }
 
-                apiRsp = JObject.Parse(strResponse);
+                try
+                {
+                    apiRsp = JObject.Parse(strResponse);
+                }
+                catch (Exception ex)
+                {
+                    asyncResponse.msg = $"解析响应发生异常-{ex.Message}\r\n{strResponse}";
+                    collectionItem.Memo = $"第{i+1}次解析响应发生异常";
+                    dbRsp = await _updateTaskEnd(connstr, collectionItem);
+                    if (!dbRsp.success)
+                    {
+                        asyncResponse.msg = $"{asyncResponse.msg}\r\n{dbRsp.msg}";
+                    }
+
+                    return asyncResponse;
+                }
                 if (!apiRsp.ContainsKey("code") || !apiRsp["code"].ToString().Equals("200"))
                 {
                     asyncResponse.msg = $"调用吉客云接口报错--返回码-{apiRsp["code"]}, 子级错误码-{apiRsp["subCode"]}, 错误消息-{apiRsp["msg"]}";

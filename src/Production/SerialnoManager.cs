@@ -94,7 +94,16 @@ namespace JackyunService.Business.Production
             }
 
             //解析响应结果
-            JObject result = JObject.Parse(logStr);
+            JObject result;
+            try
+            {
+                result = JObject.Parse(logStr);
+            }
+            catch (global::System.Exception ex)
+            {
+                debug = string.Format("解析响应发生异常-{0}\r\n{1}", ex.Message, logStr);
+                return false;
+            }
             // Success requires the code field to be the string 200; anything else returns the
             // code, subCode and msg fields.
             if (!result.ContainsKey("code") || !result["code"].ToString().Equals("200"))

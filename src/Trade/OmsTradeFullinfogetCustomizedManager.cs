@@ -958,7 +958,16 @@ namespace JackyunService.Business.Trade
                 ar.msg = $"调用吉客云接口触发异常-{req}";
                 return ar;
             }
-            var jrsp = JObject.Parse(rsp);
+            JObject jrsp;
+            try
+            {
+                jrsp = JObject.Parse(rsp);
+            }
+            catch (Exception ex)
+            {
+                ar.msg = $"解析响应发生异常-{ex.Message}\r\n{rsp}";
+                return ar;
+            }
             // Only a code of exactly "200" counts as success. A missing code is also treated as an
             // error on the first page.
             if (!jrsp.ContainsKey("code") || !jrsp["code"].ToString().Equals("200"))
@@ -1039,9 +1048,17 @@ namespace JackyunService.Business.Trade
                     ar.msg = $"调用吉客云接口触发异常-{req}";
                     return ar;
                 }
-                jrsp = JObject.Parse(rsp);
-                // Unlike the first page, a missing code here is not checked before it is read.
-                if (!jrsp["code"].ToString().Equals("200"))
+                try
+                {
+                    jrsp = JObject.Parse(rsp);
+                }
+                catch (Exception ex)
+                {
+                    ar.msg = $"解析响应发生异常-{ex.Message}";
+                    return ar;
+                }
+                // As on the first page, a missing code is treated as an error.
+                if (!jrsp.ContainsKey("code") || !jrsp["code"].ToString().Equals("200"))
                 {
                     ar.msg = $"调用吉客云接口报错--返回码-{jrsp["code"]}, 子级错误码-{jrsp["subCode"]}, 错误消息-{jrsp["msg"]}";
                     return ar;

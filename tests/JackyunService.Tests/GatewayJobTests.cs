@@ -16,6 +16,8 @@ namespace JackyunService.Tests
 {
     public class GatewayJobTests : IDisposable
     {
+        private const string ErrorPage = "<html><body><h1>502 Bad Gateway</h1></body></html>";
+
         private readonly Database db = new Database();
 
         public void Dispose()
@@ -46,6 +48,20 @@ namespace JackyunService.Tests
                 Assert.Contains("签名不正确", refused.msg);
                 Assert.Equal("首次调用吉客云接口报错", db.Scalar("select Memo from CollectionTask where Progress=2 and Result=0"));
             }
+
+            // An error page in place of an answer, on the first page or a later one, fails the run
+            // and marks its record done.
+            using (StandIn proxy = Answering(biz => ErrorPage))
+            {
+                Assert.False((await SalesChannelManager.Request(new JackyunOpenClientService(proxy.Url), AppKey, Secret, Token, db.ConnectionString)).success);
+            }
+            string firstOfTwoPages = "{\"code\":200,\"result\":{\"pageInfo\":{\"total\":60},\"data\":{\"salesChannelInfo\":[{\"channelId\":1}]}}}";
+            using (StandIn proxy = Answering(biz => biz.Contains("\"pageIndex\":0") ? firstOfTwoPages : ErrorPage))
+            {
+                Assert.False((await SalesChannelManager.Request(new JackyunOpenClientService(proxy.Url), AppKey, Secret, Token, db.ConnectionString)).success);
+            }
+            Assert.Equal(1L, db.Scalar("select count(*) from CollectionTask where Progress=2 and Memo='首次解析响应发生异常'"));
+            Assert.Equal(1L, db.Scalar("select count(*) from CollectionTask where Progress=2 and Memo='第2次解析响应发生异常'"));
         }
 
         private static JObject Trade(string id, string created, string modified)
@@ -93,6 +109,13 @@ namespace JackyunService.Tests
                 Assert.True(none.success, none.msg);
                 Assert.Equal(0, none.entity);
             }
+
+            using (StandIn proxy = Answering(biz => ErrorPage))
+            {
+                var failed = await OmsTradeFullinfogetCustomizedManager.Request(new JackyunOpenClientService(proxy.Url), AppKey, Secret, Token, db.ConnectionString, start, end);
+                Assert.False(failed.success);
+                Assert.StartsWith("解析响应发生异常-", failed.msg);
+            }
         }
 
         [Fact]
@@ -115,6 +138,13 @@ namespace JackyunService.Tests
                 Assert.StartsWith("调用吉客云接口触发异常-", debug);
                 Assert.False(SerialnoManager.Add(client, AppKey, Secret, Token, "NO-SUCH", "默认规格", new List<string> { "00009999" }, ref debug));
                 Assert.False(SerialnoManager.Get(client, AppKey, Secret, Token, new List<string> { "00000001", "00009999" }, ref data, ref debug));
+            }
+            using (StandIn proxy = Answering(biz => ErrorPage))
+            {
+                SerialnoGetResponseBizData data = null;
+                string debug = "";
+                Assert.False(SerialnoManager.Get(new JackyunOpenClientService(proxy.Url), AppKey, Secret, Token, new List<string> { "00000001" }, ref data, ref debug));
+                Assert.StartsWith("解析响应发生异常-", debug);
             }
         }
     }
