@@ -27,7 +27,7 @@ namespace JackyunService.Business.System
             // every stored hash.
             string temp = "螳螂捕蝉" + text + "黄雀在后";
 
-            var hasher = new SHA512CryptoServiceProvider();
+            using var hasher = new SHA512CryptoServiceProvider();
             try
             {
                 // ASCII encoding turns every non-ASCII character, including the wrapper text, into
@@ -53,7 +53,7 @@ namespace JackyunService.Business.System
         {
             byte[] Result;
 
-            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            using MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             // GB2312 and the other code pages are there only once their provider is registered.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             try
