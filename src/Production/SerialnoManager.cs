@@ -29,8 +29,8 @@ namespace JackyunService.Business.Production
             string version = "v1.0";
             do
             {
-                string responseStr = string.Empty;
-                string logStr = string.Empty;
+                string strSDKErrMsg = string.Empty;
+                string strResponse = string.Empty;
 
                 List<string> batch;//要批量同步的条目
                 // The last batch takes whatever remains, so GetRange never runs past the end of
@@ -53,16 +53,16 @@ namespace JackyunService.Business.Production
                     serialNoList = string.Join(',', batch)
                 };
 
-                if (!clientService.call(appkey, appsecret, "erp.serialno.add", version, token, JsonUtils.ToJson(reqobj), ref responseStr, ref logStr)
-                    || logStr.Contains("不"))
+                if (!clientService.call(appkey, appsecret, "erp.serialno.add", version, token, JsonUtils.ToJson(reqobj), ref strSDKErrMsg, ref strResponse)
+                    || strResponse.Contains("不"))
                 {
-                    debug = "调用吉客云接口触发异常-" + responseStr;
+                    debug = "调用吉客云接口触发异常-" + strSDKErrMsg;
                     // A failure stops at once; earlier batches stay uploaded, so a retry resends
                     // them.
                     return false;
                 }
 
-                global::System.Console.WriteLine(logStr);
+                global::System.Console.WriteLine(strResponse);
 
                 offset += limitsize;
             } while (offset < serialnos.Count);
@@ -76,8 +76,8 @@ namespace JackyunService.Business.Production
         public static bool Get(JackyunOpenClientService clientService, string appkey, string appsecret, string token, List<string> serialnos, ref SerialnoGetResponseBizData rspdata, ref string debug)
         {
             string version = "v1.0";
-            string responseStr = string.Empty;
-            string logStr = string.Empty;
+            string strSDKErrMsg = string.Empty;
+            string strResponse = string.Empty;
 
             // All codes go in one comma-joined request with no batching, unlike Add.
             string codes = string.Join(',', serialnos);
@@ -86,10 +86,10 @@ namespace JackyunService.Business.Production
                 serialNos = codes
             };
 
-            if (!clientService.call(appkey, appsecret, "erp.serialno.get", version, token, JsonUtils.ToJson(reqobj), ref responseStr, ref logStr)
-                || logStr.Contains("不"))
+            if (!clientService.call(appkey, appsecret, "erp.serialno.get", version, token, JsonUtils.ToJson(reqobj), ref strSDKErrMsg, ref strResponse)
+                || strResponse.Contains("不"))
             {
-                debug = "调用吉客云接口触发异常-" + responseStr;
+                debug = "调用吉客云接口触发异常-" + strSDKErrMsg;
                 return false;
             }
 
@@ -97,11 +97,11 @@ namespace JackyunService.Business.Production
             JObject result;
             try
             {
-                result = JObject.Parse(logStr);
+                result = JObject.Parse(strResponse);
             }
             catch (global::System.Exception ex)
             {
-                debug = string.Format("解析响应发生异常-{0}\r\n{1}", ex.Message, logStr);
+                debug = string.Format("解析响应发生异常-{0}\r\n{1}", ex.Message, strResponse);
                 return false;
             }
             // Success requires the code field to be the string 200; anything else returns the
