@@ -776,24 +776,24 @@ namespace JackyunService.Business.Trade
                         parameters.Clear();
                         sql.Clear();
                         #region 参数
-                        var fi = t.tradeOrderPayList[i];
+                        var pay = t.tradeOrderPayList[i];
                         parameters.Add(DbBaseAsync.ConvertToParameter(t.tradeId, "@TradeId", SqlDbType.VarChar, 20));
                         // TradePayId is the 1-based position in the payment list, so the first
                         // payment gets 1 and the third gets 3. Because the child rows were deleted
                         // first, numbering restarts at 1 on every save. It is sent as TinyInt,
                         // whose range is 0–255.
                         parameters.Add(DbBaseAsync.ConvertToParameter(i + 1, "@TradePayId", SqlDbType.TinyInt));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.accountName ?? "", "@AccountName", SqlDbType.NVarChar, 50));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.barcodePayNo ?? "", "@BarcodePayNo", SqlDbType.NVarChar, 50));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.chargeAccount ?? "", "@ChargeAccount", SqlDbType.NVarChar, 20));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.chargeCurrency ?? "", "@ChargeCurrency", SqlDbType.NVarChar, 20));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.chargeCurrencyCode ?? "", "@ChargeCurrencyCode", SqlDbType.NVarChar, 20));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.chargeExchangeRate, "@ChargeExchangeRate", SqlDbType.Decimal));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.chargeType, "@ChargeType", SqlDbType.TinyInt));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.payment, "@Payment", SqlDbType.Decimal));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.payNo ?? "", "@PayNo", SqlDbType.NVarChar, 400));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.payType, "@PayType", SqlDbType.TinyInt));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fi.payTypeExplain ?? "", "@PayTypeExplain", SqlDbType.NVarChar, 50));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.accountName ?? "", "@AccountName", SqlDbType.NVarChar, 50));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.barcodePayNo ?? "", "@BarcodePayNo", SqlDbType.NVarChar, 50));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.chargeAccount ?? "", "@ChargeAccount", SqlDbType.NVarChar, 20));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.chargeCurrency ?? "", "@ChargeCurrency", SqlDbType.NVarChar, 20));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.chargeCurrencyCode ?? "", "@ChargeCurrencyCode", SqlDbType.NVarChar, 20));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.chargeExchangeRate, "@ChargeExchangeRate", SqlDbType.Decimal));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.chargeType, "@ChargeType", SqlDbType.TinyInt));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.payment, "@Payment", SqlDbType.Decimal));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.payNo ?? "", "@PayNo", SqlDbType.NVarChar, 400));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.payType, "@PayType", SqlDbType.TinyInt));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(pay.payTypeExplain ?? "", "@PayTypeExplain", SqlDbType.NVarChar, 50));
                         #endregion
                         sql.Add("INSERT INTO JY_TradeOrderPayInfo");
                         sql.Add("(TradeId");
@@ -840,13 +840,13 @@ namespace JackyunService.Business.Trade
                         parameters.Clear();
                         sql.Clear();
                         #region 参数
-                        var fj = t.otherPaymentFees[i];
+                        var fee = t.otherPaymentFees[i];
                         parameters.Add(DbBaseAsync.ConvertToParameter(t.tradeId, "@TradeId", SqlDbType.VarChar, 20));
                         // TradeOtherPayId is the 1-based position in the other-fees list. As with
                         // payments, it restarts at 1 on each save and is sent as TinyInt (0–255).
                         parameters.Add(DbBaseAsync.ConvertToParameter(i + 1, "@TradeOtherPayId", SqlDbType.TinyInt));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fj.expenseFee, "@ExpenseFee", SqlDbType.Decimal));
-                        parameters.Add(DbBaseAsync.ConvertToParameter(fj.expenseItemName ?? "", "@ExpenseItemName", SqlDbType.NVarChar, 50));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(fee.expenseFee, "@ExpenseFee", SqlDbType.Decimal));
+                        parameters.Add(DbBaseAsync.ConvertToParameter(fee.expenseItemName ?? "", "@ExpenseItemName", SqlDbType.NVarChar, 50));
                         #endregion
                         sql.Add("INSERT INTO JY_OtherPaymentFeesInfo");
                         sql.Add("(TradeId");
@@ -977,13 +977,13 @@ namespace JackyunService.Business.Trade
             }
             // The total is read from the first response only. Every later page is fetched against
             // this count, even if the service's own count changes while paging.
-            var totalSettle = jrsp["result"]["data"]["totalResults"].ToString();
-            if (string.IsNullOrWhiteSpace(totalSettle))
+            var totalCount = jrsp["result"]["data"]["totalResults"].ToString();
+            if (string.IsNullOrWhiteSpace(totalCount))
             {
                 ar.msg = "总行数获取失败";
                 return ar;
             }
-            if (!int.TryParse(totalSettle, out int total))
+            if (!int.TryParse(totalCount, out int total))
             {
                 ar.msg = "解析销售单总数失败";
                 return ar;
@@ -1016,15 +1016,15 @@ namespace JackyunService.Business.Trade
                 ar.msg = "销售单集合解析失败";
                 return ar;
             }
-            var t1 = await _save(connstr, trades);
-            if (!t1.success)
+            var saveRsp = await _save(connstr, trades);
+            if (!saveRsp.success)
             {
-                ar.msg = $"保存销售单出错-{t1.msg}";
+                ar.msg = $"保存销售单出错-{saveRsp.msg}";
                 return ar;
             }
             // Each page's save log is appended, one line per page, and the combined text is
             // returned with the result.
-            ar.msg += $"{t1.msg}\r\n";
+            ar.msg += $"{saveRsp.msg}\r\n";
             // When the whole result fits on page 0 there is nothing more to fetch. With total 50
             // and pageSize 50 the loop below would not run anyway, so this just returns early with
             // the same outcome.
@@ -1079,13 +1079,13 @@ namespace JackyunService.Business.Trade
                     ar.msg = "销售单集合解析失败";
                     return ar;
                 }
-                var t2 = await _save(connstr, trades);
-                if (!t2.success)
+                saveRsp = await _save(connstr, trades);
+                if (!saveRsp.success)
                 {
-                    ar.msg = $"保存销售单出错-{t2.msg}";
+                    ar.msg = $"保存销售单出错-{saveRsp.msg}";
                     return ar;
                 }
-                ar.msg += $"{t2.msg}\r\n";
+                ar.msg += $"{saveRsp.msg}\r\n";
             }
             ar.success = true;
             // The returned count is the service's reported total, not a count of rows written
