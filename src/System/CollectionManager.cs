@@ -151,10 +151,10 @@ namespace JackyunService.Business.System
 
             //查询总行数
             uint rowcount = 0;
-            Strings t1 = new Strings();
-            t1.Add("SELECT count(CollectionId)");
-            t1.Add("FROM CollectionTask");
-            t1.Add("WHERE Available=1");
+            Strings countSql = new Strings();
+            countSql.Add("SELECT count(CollectionId)");
+            countSql.Add("FROM CollectionTask");
+            countSql.Add("WHERE Available=1");
 
             try
             {
@@ -164,7 +164,7 @@ namespace JackyunService.Business.System
 
                     // Runs on its own connection before the page query, so rows added in between
                     // can make the count and the page differ.
-                    using (global::System.Data.SqlClient.SqlCommand cmd = new global::System.Data.SqlClient.SqlCommand(t1.ToString(), conn))
+                    using (global::System.Data.SqlClient.SqlCommand cmd = new global::System.Data.SqlClient.SqlCommand(countSql.ToString(), conn))
                     {
                         using (global::System.Data.SqlClient.SqlDataReader sdr = cmd.ExecuteReader())
                         {
@@ -187,32 +187,32 @@ namespace JackyunService.Business.System
 
             //查询具体数据
             DbReaderAsync database = new DbReaderAsync(connstr);
-            Strings t2 = new Strings();
+            Strings listSql = new Strings();
 
             database.AddParameter(offset, "@offset", global::System.Data.SqlDbType.Int);
             database.AddParameter(limit, "@limit", global::System.Data.SqlDbType.Int);
 
-            t2.Add("SELECT CollectionId");
-            t2.Add(",CollectionType");
-            t2.Add(",ConditionStartTime");
-            t2.Add(",ConditionEndTime");
-            t2.Add(",IntervalDayCount");
-            t2.Add(",ExecutionStartTime");
-            t2.Add(",ExecutionEndTime");
-            t2.Add(",ExecutionType");
-            t2.Add(",Progress");
-            t2.Add(",Result");
-            t2.Add(",Memo");
-            t2.Add(",Available");
-            t2.Add(",UpdateTime");
-            t2.Add("FROM CollectionTask");
-            t2.Add("WHERE Available=1");
+            listSql.Add("SELECT CollectionId");
+            listSql.Add(",CollectionType");
+            listSql.Add(",ConditionStartTime");
+            listSql.Add(",ConditionEndTime");
+            listSql.Add(",IntervalDayCount");
+            listSql.Add(",ExecutionStartTime");
+            listSql.Add(",ExecutionEndTime");
+            listSql.Add(",ExecutionType");
+            listSql.Add(",Progress");
+            listSql.Add(",Result");
+            listSql.Add(",Memo");
+            listSql.Add(",Available");
+            listSql.Add(",UpdateTime");
+            listSql.Add("FROM CollectionTask");
+            listSql.Add("WHERE Available=1");
             // Newest first here, the reverse of Retrieve, so page one shows the latest activity.
-            t2.Add("order by UpdateTime desc");
-            t2.Add("OFFSET @offset ROWS");
-            t2.Add("FETCH NEXT @limit ROWS ONLY");
+            listSql.Add("order by UpdateTime desc");
+            listSql.Add("OFFSET @offset ROWS");
+            listSql.Add("FETCH NEXT @limit ROWS ONLY");
 
-            DbResponse response = await database.GetList<Entity.System.CollectionItem>(t2.Detail);
+            DbResponse response = await database.GetList<Entity.System.CollectionItem>(listSql.Detail);
             if (!response.success)
             {
                 rsp.msg = "查询数据集合出错-" + response.msg;
