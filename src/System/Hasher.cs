@@ -25,14 +25,14 @@ namespace JackyunService.Business.System
             string hash = "";
             // The fixed prefix and suffix wrap the text before hashing, so changing either changes
             // every stored hash.
-            string temp = "螳螂捕蝉" + text + "黄雀在后";
+            string salted = "螳螂捕蝉" + text + "黄雀在后";
 
             using var hasher = new SHA512CryptoServiceProvider();
             try
             {
                 // ASCII encoding turns every non-ASCII character, including the wrapper text, into
                 // '?', so only the ASCII part of the input affects the result.
-                MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(temp));
+                MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(salted));
                 hash = BitConverter.ToString(hasher.ComputeHash(ms)).Replace("-", "");
             }catch (Exception x)
             {
@@ -51,7 +51,7 @@ namespace JackyunService.Business.System
         /// <returns>返回加密后的字符串</returns>
         public static string GetMD5(string encypStr, string charset)
         {
-            byte[] Result;
+            byte[] bytes;
 
             using MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             // GB2312 and the other code pages are there only once their provider is registered.
@@ -59,14 +59,14 @@ namespace JackyunService.Business.System
             try
             {
                 // An unknown charset name throws, and the text is then encoded as GB2312 instead.
-                Result = Encoding.GetEncoding(charset).GetBytes(encypStr);
+                bytes = Encoding.GetEncoding(charset).GetBytes(encypStr);
             }
             catch (Exception exception)
             {
-                Result = Encoding.GetEncoding("GB2312").GetBytes(encypStr);
+                bytes = Encoding.GetEncoding("GB2312").GetBytes(encypStr);
                 Console.WriteLine(exception);
             }
-            return BitConverter.ToString(md5.ComputeHash(Result)).Replace("-", "").ToUpper();
+            return BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", "").ToUpper();
         }
 
         /// <summary>
