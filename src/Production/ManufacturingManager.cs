@@ -106,7 +106,7 @@ namespace JackyunService.Business.Production
             AsyncResponse rsp = new AsyncResponse(false);
 
             // Builds the first day of the month; month outside 1 to 12 throws a format exception.
-            global::System.DateTime bt = global::System.DateTime.Parse(string.Format("{0}-{1}-1", year.ToString(), month));
+            global::System.DateTime bt = global::System.DateTime.Parse(string.Format("{0}-{1}-1", year, month));
             Dictionary<string, string> parameters = new Dictionary<string, string> 
             { 
                 {"ManufacturingId",(year%100).ToString()},
